@@ -1,6 +1,4 @@
-using Autodesk.AutoCAD.ADMigrator.Properties;
 using Autodesk.AutoCAD.CustomMigrator;
-using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Windows.ToolPalette;
 using System;
 using System.Collections;

@@ -48,6 +48,13 @@ namespace Autodesk.AutoCAD.ADMigrator {
         }
     }
 
+    /// <summary>
+    /// The log helper of the customization migrators.
+    /// </summary>
+    public class CUIMigratorLogHelper : LogHelper
+    {
+    }
+
     public class CatalogLogHelper : LogHelper
     {
         /// <summary>

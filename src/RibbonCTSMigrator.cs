@@ -1,4 +1,3 @@
-using ADMigLib;
 using Autodesk.AutoCAD.Customization;
 
 namespace Autodesk.AutoCAD.ADMigrator

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Customization;
-using CustomizationExtenstion;
 
 namespace Autodesk.AutoCAD.ADMigrator
 {

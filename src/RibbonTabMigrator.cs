@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Customization;
-using CustomizationExtenstion;
-using CustomizationExtenstion.Dispatcher;
 
 namespace Autodesk.AutoCAD.ADMigrator
 {

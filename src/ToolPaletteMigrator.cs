@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using MigUI;
-using AdMigLib;
 using Autodesk.AutoCAD.CustomMigrator;
 using Microsoft.Win32;
-using AcRx = Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.ADMigrator
 {
