@@ -115,11 +115,12 @@ namespace Autodesk.AutoCAD.Windows.ToolPalette
         }
 
         /// <summary>
-        /// Writes the item to uri.LocalPath, and each linked descendant to its own file.
+        /// Writes the item to uri.LocalPath, and each linked descendant to its own file. Mono reads
+        /// "file:////dir/x.atc" as \\dir\x.atc: its separators are made the system's.
         /// </summary>
         public void Save(Uri uri, SaveFlags flags)
         {
-            string path = uri.LocalPath;
+            string path = Path.GetFullPath(uri.LocalPath.Replace('\\', Path.DirectorySeparatorChar));
             if ((flags & SaveFlags.AvoidOverwrite) != 0)
             {
                 string stem = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
