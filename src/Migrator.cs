@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Autodesk.AutoCAD.ADMigrator;
 using Autodesk.AutoCAD.Customization;
@@ -85,7 +86,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
             }
             if (toolPaletteMigrator != null)
             {
-                string profileFile = Path.Combine(Path.GetDirectoryName(typeof(Migrator).Assembly.Location), "MigrationProfile.xml");
+                string profileFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MigrationProfile.xml");
                 toolPaletteMigrator.Migrate(profileName, new ProfileMigrator(profileFile));
             }
         }
