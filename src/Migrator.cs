@@ -34,7 +34,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
         /// </summary>
         public static RegistryKey GetProfileGeneralRegKey(string regRootKey, string profileName, bool writable)
         {
-            string keyName = Path.Combine(regRootKey, "Profiles", profileName, "General").Replace('/', '\\');
+            string keyName = regRootKey + @"\Profiles\" + profileName + @"\General";
             return writable ? Registry.CurrentUser.CreateSubKey(keyName) : Registry.CurrentUser.OpenSubKey(keyName);
         }
 
