@@ -34,6 +34,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
         {
             this.FileName = fileName;
             this.m_current = m_document.Root;
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             Save();
         }
 
@@ -58,7 +59,6 @@ namespace Autodesk.AutoCAD.CustomMigrator
 
         private void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(FileName));
             m_document.Save(FileName);
         }
     }

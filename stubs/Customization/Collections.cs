@@ -1,7 +1,6 @@
 // Stand-in for the CAD host's customization library: the element collections.
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Autodesk.AutoCAD.Customization
 {
@@ -99,13 +98,13 @@ namespace Autodesk.AutoCAD.Customization
         public CustomizationElement Clone(CustomizationElement source, CustomizationElement insertBefore, ref ContainerCloneAction action)
         {
             CustomizationSection section = owner.Section;
+            CustomizationSection sourceSection = source.Section;
             CustomizationElement copy = source.Copy(owner);
-            foreach (CustomizationElement each in new[] { copy }.Concat(copy.Descendants()))
+            foreach (CustomizationElement each in copy.SelfAndDescendants())
             {
                 if (!string.IsNullOrEmpty(each.ElementID) && section.getMenuObj(each.ElementID) != null)
                     each.ElementID = section.UIDTable.NewUID(each);
                 IReference reference = each as IReference;
-                CustomizationSection sourceSection = source.Section;
                 if (action == ContainerCloneAction.IncludeDependency && reference != null && sourceSection != null
                     && reference.MacroID != null && section.FindMenuMacro(reference.MacroID) == null)
                 {

@@ -22,10 +22,9 @@ namespace Autodesk.AutoCAD.Customization
             document = XDocument.Load(fileName);
             MenuGroup = new MenuGroup(this);
             UIDTable = new UIDTable(this);
-            XElement menuGroup = document.Root.Element("MenuGroup");
             foreach (KeyValuePair<string, CustomizationCollection> each in MenuGroup.Collections())
             {
-                XElement xml = each.Key.Split('/').Aggregate(menuGroup, (parent, name) => parent == null ? null : parent.Element(name));
+                XElement xml = Find(each.Key, false);
                 if (xml != null)
                 {
                     foreach (XElement child in xml.Elements())
@@ -43,24 +42,33 @@ namespace Autodesk.AutoCAD.Customization
         /// </summary>
         public void Save()
         {
-            XElement menuGroup = document.Root.Element("MenuGroup");
-            if (menuGroup == null)
-                document.Root.Add(menuGroup = new XElement("MenuGroup"));
             foreach (KeyValuePair<string, CustomizationCollection> each in MenuGroup.Collections())
             {
-                XElement xml = menuGroup;
-                foreach (string name in each.Key.Split('/'))
-                {
-                    XElement child = xml.Element(name);
-                    if (child == null)
-                        xml.Add(child = new XElement(name));
-                    xml = child;
-                }
+                XElement xml = Find(each.Key, true);
                 xml.RemoveNodes();
                 foreach (CustomizationElement element in each.Value)
                     xml.Add(element.ToXml());
             }
             document.Save(fileName);
+        }
+
+        /// <summary>
+        /// The element at path below the MenuGroup element; a missing one is added when create is
+        /// set, else null.
+        /// </summary>
+        private XElement Find(string path, bool create)
+        {
+            XElement xml = document.Root;
+            foreach (string name in ("MenuGroup/" + path).Split('/'))
+            {
+                XElement child = xml.Element(name);
+                if (child == null && create)
+                    xml.Add(child = new XElement(name));
+                if (child == null)
+                    return null;
+                xml = child;
+            }
+            return xml;
         }
 
         /// <summary>
@@ -70,16 +78,8 @@ namespace Autodesk.AutoCAD.Customization
         {
             if (string.IsNullOrEmpty(elementID))
                 return null;
-            foreach (CustomizationCollection collection in MenuGroup.Collections().Select(each => each.Value))
-            {
-                foreach (CustomizationElement element in collection)
-                {
-                    CustomizationElement found = new[] { element }.Concat(element.Descendants()).FirstOrDefault(each => each.ElementID == elementID);
-                    if (found != null)
-                        return found;
-                }
-            }
-            return null;
+            return MenuGroup.Collections().SelectMany(each => each.Value.Cast<CustomizationElement>())
+                .SelectMany(element => element.SelfAndDescendants()).FirstOrDefault(each => each.ElementID == elementID);
         }
 
         public MenuMacro FindMenuMacro(string macroID)

@@ -101,12 +101,12 @@ namespace Autodesk.AutoCAD.Customization
             return copy;
         }
 
-        internal IEnumerable<CustomizationElement> Descendants()
+        internal IEnumerable<CustomizationElement> SelfAndDescendants()
         {
+            yield return this;
             foreach (CustomizationElement child in Children)
             {
-                yield return child;
-                foreach (CustomizationElement each in child.Descendants())
+                foreach (CustomizationElement each in child.SelfAndDescendants())
                     yield return each;
             }
         }
