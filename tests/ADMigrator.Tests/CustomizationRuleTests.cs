@@ -13,10 +13,7 @@ namespace Autodesk.AutoCAD.ADMigrator.Tests
         {
             using (Installs installs = new Installs("<Toolbars>" + source + "</Toolbars>", "<MenuMacros><MenuMacro UID=\"M\" /></MenuMacros><Toolbars>" + target + "</Toolbars>"))
             {
-                CustomizationSection sourceSection = installs.SourceSection();
-                CustomizationSection targetSection = installs.TargetSection();
-                new GenericUIElementMigrator(sourceSection, targetSection).Migrate(sourceSection.MenuGroup.Toolbars, targetSection.MenuGroup.Toolbars);
-                return Installs.Saved(targetSection, installs.Target("Support/main.cuix"));
+                return installs.Migrate((s, t) => new GenericUIElementMigrator(s, t).Migrate(s.MenuGroup.Toolbars, t.MenuGroup.Toolbars));
             }
         }
 
@@ -24,10 +21,7 @@ namespace Autodesk.AutoCAD.ADMigrator.Tests
         {
             using (Installs installs = new Installs("<RibbonRoot>" + source + "</RibbonRoot>", "<RibbonRoot>" + target + "</RibbonRoot>"))
             {
-                CustomizationSection sourceSection = installs.SourceSection();
-                CustomizationSection targetSection = installs.TargetSection();
-                new RibbonMigrator(sourceSection, targetSection).Migrate();
-                return Installs.Saved(targetSection, installs.Target("Support/main.cuix"));
+                return installs.Migrate((s, t) => new RibbonMigrator(s, t).Migrate());
             }
         }
 

@@ -79,14 +79,15 @@ namespace Autodesk.AutoCAD.ADMigrator.Tests
             return XDocument.Load(Target("Support/main.cuix"));
         }
 
-        public CustomizationSection SourceSection() { return new CustomizationSection(Source("Support/main.cuix")); }
-
-        public CustomizationSection TargetSection() { return new CustomizationSection(Target("Support/main.cuix")); }
-
-        public static XDocument Saved(CustomizationSection section, string file)
+        /// <summary>
+        /// Runs one migrator on the two customization files and returns the saved target.
+        /// </summary>
+        public XDocument Migrate(Action<CustomizationSection, CustomizationSection> migrate)
         {
-            section.Save();
-            return XDocument.Load(file);
+            CustomizationSection target = new CustomizationSection(Target("Support/main.cuix"));
+            migrate(new CustomizationSection(Source("Support/main.cuix")), target);
+            target.Save();
+            return XDocument.Load(Target("Support/main.cuix"));
         }
 
         public string ProfileValue(string name)
