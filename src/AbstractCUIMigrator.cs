@@ -396,12 +396,12 @@ namespace Autodesk.AutoCAD.ADMigrator
 
             if (matchingChild != null)
             {
+              // reorder; checked before Replace, which takes matchingChild out of targetContainer
+              bool isChildMoved = !targetContainer.Contains(matchingChild);
               if (IsUserModified(childItem))
               {
                 targetContainer.Replace(matchingChild, childItem);
               }
-              // reorder
-              bool isChildMoved = !targetContainer.Contains(matchingChild);
               if (isChildMoved && IsUserModified(childItem))
               {
                 // Uses the source position clamped to the target size. Example: source index 7 in

@@ -109,7 +109,7 @@ namespace Autodesk.AutoCAD.ADMigrator
         /// <summary>
         /// GDI+ must be up before the catalogs load. The helpers and the GDI initializer are
         /// disposed together when the using block ends, so catalog work must finish inside it.
-        /// Loading and saving failures are not caught here; only a GDI failure returns false.
+        /// Loading failures are not caught here; a GDI failure or a failed save returns false.
         /// </summary>
         protected virtual bool MigrateCore(SchemeInfo sourceInfo, SchemeInfo targetInfo)
         {
@@ -140,7 +140,10 @@ namespace Autodesk.AutoCAD.ADMigrator
                 SourceHelper.IndexCatalogs();
                 TargetHelper.IndexCatalogs();
 
-                MigrateCatalogSet(SourceHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Palette), TargetHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Palette));
+                if (!MigrateCatalogSet(SourceHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Palette), TargetHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Palette)))
+                {
+                    return false;
+                }
             }
 
             return true;
@@ -366,8 +369,8 @@ namespace Autodesk.AutoCAD.ADMigrator
         }
 
         /// <summary>
-        /// Walks the target children backwards because DeleteChild shifts the later indices. The
-        /// validity check is made on the parent targetItem, not on the child.
+        /// Walks the target children backwards because DeleteChild shifts the later indices. Invalid
+        /// children are neither purged nor walked.
         /// </summary>
         protected virtual void PurgeCatalogItem(CatalogItem sourceItem, CatalogItem targetItem)
         {
@@ -381,7 +384,7 @@ namespace Autodesk.AutoCAD.ADMigrator
                 CatalogItem targetChild = targetItem.GetChild(i);
                 CatalogItem sourceChild = SourceHelper.GetItemByID(targetChild.ID, true);
 
-                if (!TargetHelper.ValidateItem(targetItem, true))
+                if (!TargetHelper.ValidateItem(targetChild, true))
                 {
                     continue;
                 }
@@ -494,9 +497,9 @@ namespace Autodesk.AutoCAD.ADMigrator
                                 if (targetChild.Parent != targetItem)
                                 {
                                     targetChild.Parent.DetachChild(targetChild);
-                                    // Reuses the source index i to keep the source order under the
-                                    // new parent.
-                                    targetItem.InsertChild(i, targetChild);
+                                    // Reuses the source index i, clamped to the target's children,
+                                    // to keep the source order under the new parent.
+                                    targetItem.InsertChild(Math.Min(i, targetItem.ChildCount), targetChild);
                                 }
                             }
                             else

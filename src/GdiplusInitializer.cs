@@ -10,7 +10,7 @@ namespace Autodesk.AutoCAD.ADMigrator {
         [System.Runtime.InteropServices.DllImport("gdiplus.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, ExactSpelling = true)]
         private static extern int GdiplusStartup(out IntPtr token, ref GdiplusInitializer.GdiplusStartupInput input, out GdiplusInitializer.GdiplusStartupOutput output);
         [System.Runtime.InteropServices.DllImport("gdiplus.dll", SetLastError = true)]
-        private static extern void GdiplusShutdown(ref IntPtr token);
+        private static extern void GdiplusShutdown(IntPtr token);
         private struct GdiplusStartupInput
         {
             public int GdiplusVersion;
@@ -95,7 +95,7 @@ namespace Autodesk.AutoCAD.ADMigrator {
         {
             if (IntPtr.Zero != m_gdiToken)
             {
-                GdiplusShutdown(ref m_gdiToken);
+                GdiplusShutdown(m_gdiToken);
                 m_gdiToken = IntPtr.Zero;
             }
         }

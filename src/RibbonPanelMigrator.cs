@@ -480,7 +480,8 @@ namespace Autodesk.AutoCAD.ADMigrator
 			int indexEnd = panel.AsContainer().Count;
 			if (rowIndex.IsAbovePanelBreak)//make sure the searching range is correct.
 			{
-				if (panel.IsPanel())
+				// A panel with no break keeps the whole panel as the range.
+				if (panel.IsPanel() && GetPanelBreakIndex(panel.AsPanel()) >= 0)
 				{
 					indexEnd = GetPanelBreakIndex(panel.AsPanel());
 				}

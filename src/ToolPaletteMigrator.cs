@@ -235,8 +235,11 @@ namespace Autodesk.AutoCAD.ADMigrator
             //Easiest way to restore is to delete current contents and copy UserDataCache content there.
             if (Directory.Exists(targetToolPaletteLocation))
             {
-                // The folder is deleted without first checking the backup result. Any content that
-                // failed to back up is lost here.
+                // A folder that failed to back up is left as it is, so its content is not lost.
+                if (IsTargetBackupFailed(targetToolPaletteLocation))
+                {
+                    return;
+                }
                 Directory.Delete(targetToolPaletteLocation, true);
             }
 

@@ -48,7 +48,7 @@ namespace Autodesk.AutoCAD.ADMigrator.Tests
         }
 
         [Fact]
-        public void RowsAreMatchedByIndexAfterThePanelBreakAndEmptyRowsAreDropped()
+        public void RowsAreMatchedByIndexWithOrWithoutAPanelBreakAndEmptyRowsAreDropped()
         {
             XDocument migrated = MigrateRibbon(
                 "<RibbonPanelSources><RibbonPanelSource UID=\"P\"><RibbonRow UID=\"R1\"><RibbonCommandButton UID=\"B1\" /></RibbonRow><RibbonPanelBreak UID=\"PB\" />"
@@ -56,6 +56,12 @@ namespace Autodesk.AutoCAD.ADMigrator.Tests
                 "<RibbonPanelSources><RibbonPanelSource UID=\"P\"><RibbonRow UID=\"R1\"><RibbonCommandButton UID=\"B1\" /></RibbonRow><RibbonPanelBreak UID=\"PB\" />"
                 + "<RibbonRow UID=\"Other\"><RibbonCommandButton UID=\"Stock\" Revision=\"Modified\" /></RibbonRow><RibbonRow UID=\"Empty\" /></RibbonPanelSource></RibbonPanelSources>");
             Assert.Equal("R1 PB Other", Installs.Children(migrated, "P"));
+            Assert.Equal("Stock Mine", Installs.Children(migrated, "Other"));
+
+            migrated = MigrateRibbon(
+                "<RibbonPanelSources><RibbonPanelSource UID=\"P\"><RibbonRow UID=\"R1\"><RibbonCommandButton UID=\"Mine\" UserModified=\"true\" /></RibbonRow></RibbonPanelSource></RibbonPanelSources>",
+                "<RibbonPanelSources><RibbonPanelSource UID=\"P\"><RibbonRow UID=\"Other\"><RibbonCommandButton UID=\"Stock\" Revision=\"Modified\" /></RibbonRow></RibbonPanelSource></RibbonPanelSources>");
+            Assert.Equal("Other", Installs.Children(migrated, "P"));
             Assert.Equal("Stock Mine", Installs.Children(migrated, "Other"));
         }
 

@@ -79,6 +79,18 @@ namespace Autodesk.AutoCAD.ADMigrator.Tests
         }
 
         [Fact]
+        public void AFailedBackupKeepsTheDefaultFolder()
+        {
+            using (Installs installs = new Installs())
+            {
+                Installs.Write(installs.Target("Support/ToolPalette/Old.atc"), Tools("a3"));
+                Installs.Write(installs.Target("Support/ToolPalette_Backup"), "a file in the backup's place");
+                installs.Migrate();
+                Assert.True(File.Exists(installs.Target("Support/ToolPalette/Old.atc")));
+            }
+        }
+
+        [Fact]
         public void DuplicatedIDsAreNotValid()
         {
             using (Installs installs = new Installs())
