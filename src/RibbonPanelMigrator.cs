@@ -480,10 +480,12 @@ namespace Autodesk.AutoCAD.ADMigrator
 			int indexEnd = panel.AsContainer().Count;
 			if (rowIndex.IsAbovePanelBreak)//make sure the searching range is correct.
 			{
-				// A panel with no break keeps the whole panel as the range.
-				if (panel.IsPanel() && GetPanelBreakIndex(panel.AsPanel()) >= 0)
+				if (panel.IsPanel())
 				{
-					indexEnd = GetPanelBreakIndex(panel.AsPanel());
+					// A panel with no break keeps the whole panel as the range.
+					int panelBreakIndex = GetPanelBreakIndex(panel.AsPanel());
+					if (panelBreakIndex >= 0)
+						indexEnd = panelBreakIndex;
 				}
 			}
 			else
