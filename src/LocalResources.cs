@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Resources;
 
 namespace Autodesk.AutoCAD.ADMigrator {
@@ -15,7 +14,6 @@ namespace Autodesk.AutoCAD.ADMigrator {
         public static string GetString(string name) {
             // Created on first call and reused; reads the same resources as ADMigratorResources.
             if(rm_ == null) {
-                Assembly CurrentAssembly = Assembly.GetExecutingAssembly();
                 rm_= new ResourceManager(typeof(ADMigratorResources));
             }
 
