@@ -16,7 +16,7 @@ namespace Autodesk.AutoCAD.ADMigrator
       RibbonTabSelectorCollection targetCTSes = TargetCS.MenuGroup.RibbonRoot.RibbonTabSelectors;
 
       //Migrate CTS added by user.
-      MigrateCollection((sourceCTSes.ToAdaptor()), targetCTSes.ToAdaptor());
+      MigrateCollection(sourceCTSes.ToAdaptor(), targetCTSes.ToAdaptor());
 
       //Delete CTS those were deleted by user.
       for (int targetIndex = targetCTSes.Count - 1; targetIndex >= 0; targetIndex--)
