@@ -414,7 +414,7 @@ namespace Autodesk.AutoCAD.ADMigrator
         {
             // Returns null when there is no destination profile or no rules, and an empty string
             // when no rule matches the key. Callers treat these two results differently.
-            if ((object)ProfileMigrator.DestProfile == null || ProfileMigrator.DestProfile.TransRule == null)
+            if (ProfileMigrator.DestProfile == null || ProfileMigrator.DestProfile.TransRule == null)
             {
                 return null;
             }
