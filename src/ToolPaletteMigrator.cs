@@ -192,7 +192,7 @@ namespace Autodesk.AutoCAD.ADMigrator
             //Update the registry to point to new location.
             using (RegistryKey destinationProfileGeneralRegKey = Migrator.GetProfileGeneralRegKey(TargetProductInfo.m_regRootKey, profileName, true))
             {
-                StringBuilder targetLocationsListInJsonForm = new StringBuilder();
+                StringBuilder targetLocationsListInRegistryForm = new StringBuilder();
 
                 foreach (string targetLocation in targetLocations)
                 {
@@ -211,12 +211,12 @@ namespace Autodesk.AutoCAD.ADMigrator
 
                     // The path is added even if creating the directory failed, because the palette
                     // can still be created there in a later session.
-                    targetLocationsListInJsonForm.Append(targetLocation + ";");
+                    targetLocationsListInRegistryForm.Append(targetLocation + ";");
                 }
 
                 // Joins the entries as "A;B" with no trailing separator. An empty list writes an
                 // empty value.
-                string targetLocationPath = targetLocationsListInJsonForm.ToString().TrimEnd(new char[] { ';' });
+                string targetLocationPath = targetLocationsListInRegistryForm.ToString().TrimEnd(new char[] { ';' });
 
                 destinationProfileGeneralRegKey.SetValue(registryKeyName, targetLocationPath);
 
