@@ -160,7 +160,7 @@ namespace Autodesk.AutoCAD.ADMigrator {
             }
 
             // is this container? if yes, check childrens
-            if (element.IsContainer() && element.AsContainer() != null) {
+            if (element.AsContainer() != null) {
                 // Depth first, and stops at the first changed descendant, so the cost depends on
                 // where the change lies.
                 foreach (var each in element.AsContainer()) {
